@@ -74,7 +74,7 @@ namespace Halide
             set
             {
                 ClearTypeBooleans();
-                IsDate = true;
+                IsDateTime = true;
                 Data   = value;
             }
         }

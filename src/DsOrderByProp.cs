@@ -696,6 +696,55 @@ namespace Halide {
             get { return _textValue; } }
 
         /// <summary>
+        /// The live value of the slot the type flags choose, as an object; the typed Prop classes
+        /// read and write their value through it. With no flag set it holds nothing.
+        /// </summary>
+        public object Data {
+            set {
+                if ( IsBool ) { BoolValue = (bool?) value; }
+                else if ( IsDateTime ) { DateTimeValue = (DateTimeOffset?) value; }
+                else if ( IsDecimal ) { DecimalValue = (decimal?) value; }
+                else if ( IsDouble ) { DoubleValue = (double?) value; }
+                else if ( IsGuid ) { GuidValue = (Guid?) value; }
+                else if ( IsInt ) { IntValue = (int?) value; }
+                else if ( IsLong ) { LongValue = (long?) value; }
+                else if ( IsText ) { TextValue = (string) value; } }
+            get {
+                if ( IsBool ) { return BoolValue; }
+                else if ( IsDateTime ) { return DateTimeValue; }
+                else if ( IsDecimal ) { return DecimalValue; }
+                else if ( IsDouble ) { return DoubleValue; }
+                else if ( IsGuid ) { return GuidValue; }
+                else if ( IsInt ) { return IntValue; }
+                else if ( IsLong ) { return LongValue; }
+                else if ( IsText ) { return TextValue; }
+                return null; } }
+
+        /// <summary>
+        /// The Original* twin of Data: the original slot of the type the flags choose.
+        /// </summary>
+        public object OriginalData {
+            set {
+                if ( IsBool ) { OriginalBoolValue = (bool?) value; }
+                else if ( IsDateTime ) { OriginalDateTimeValue = (DateTimeOffset?) value; }
+                else if ( IsDecimal ) { OriginalDecimalValue = (decimal?) value; }
+                else if ( IsDouble ) { OriginalDoubleValue = (double?) value; }
+                else if ( IsGuid ) { OriginalGuidValue = (Guid?) value; }
+                else if ( IsInt ) { OriginalIntValue = (int?) value; }
+                else if ( IsLong ) { OriginalLongValue = (long?) value; }
+                else if ( IsText ) { OriginalTextValue = (string) value; } }
+            get {
+                if ( IsBool ) { return OriginalBoolValue; }
+                else if ( IsDateTime ) { return OriginalDateTimeValue; }
+                else if ( IsDecimal ) { return OriginalDecimalValue; }
+                else if ( IsDouble ) { return OriginalDoubleValue; }
+                else if ( IsGuid ) { return OriginalGuidValue; }
+                else if ( IsInt ) { return OriginalIntValue; }
+                else if ( IsLong ) { return OriginalLongValue; }
+                else if ( IsText ) { return OriginalTextValue; }
+                return null; } }
+
+        /// <summary>
         /// The Original* members are plain storage with no link to the live values. IsDirty only
         /// gives a useful answer once they have been filled with the loaded state.
         /// </summary>
