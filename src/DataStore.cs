@@ -10,7 +10,7 @@ namespace Halide
     /// Keeps DsObjects in SQL Server tables named [dbo].[datastore_{name}], one row per object with
     /// its properties as JSON. Constructing it creates the missing tables and runs the migrations.
     /// </summary>
-    public class DataStore
+    public class DataStore : IDataStore
     {
         public DataStore(DataStoreSettings settings)
         {
@@ -185,6 +185,111 @@ namespace Halide
 
         public Task SaveAsync(IList<DsObject> dsos) => SaveAsync("objects", dsos);
 
+
+        //Incrementing property values
+        public Task<List<DsObject>> IncrementDecimalValueAsync(string propName, decimal increment, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.DecimalValue += increment, query, orderby);
+
+        public Task<List<DsObject>> IncrementDoubleValueAsync(string propName, double increment, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.DoubleValue += increment, query, orderby);
+
+        public Task<List<DsObject>> IncrementIntValueAsync(string propName, int increment, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.IntValue += increment, query, orderby);
+
+        public Task<List<DsObject>> IncrementLongValueAsync(string propName, long increment, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.LongValue += increment, query, orderby);
+
+        /// <summary>
+        /// Adds whole units, as SQL Server's DATEADD does: the fraction of the increment is dropped,
+        /// a quarter is three months, a week seven days, and DayOfYear, Day and Weekday add days.
+        /// </summary>
+        public Task<List<DsObject>> IncrementDateTimeValueAsync(string propName, IDataStore.DateTimeIncrements dateIncrement, double increment,
+            DsQuery query, DsOrderBy orderby = null)
+        {
+            int units = (int)increment;
+            return ChangeValuesAsync(propName, p => p.DateTimeValue = dateIncrement switch
+            {
+                IDataStore.DateTimeIncrements.Year => p.DateTimeValue?.AddYears(units),
+                IDataStore.DateTimeIncrements.Quarter => p.DateTimeValue?.AddMonths(3 * units),
+                IDataStore.DateTimeIncrements.Month => p.DateTimeValue?.AddMonths(units),
+                IDataStore.DateTimeIncrements.Week => p.DateTimeValue?.AddDays(7 * units),
+                IDataStore.DateTimeIncrements.Hour => p.DateTimeValue?.AddHours(units),
+                IDataStore.DateTimeIncrements.Minute => p.DateTimeValue?.AddMinutes(units),
+                IDataStore.DateTimeIncrements.Second => p.DateTimeValue?.AddSeconds(units),
+                IDataStore.DateTimeIncrements.Millisecond => p.DateTimeValue?.AddMilliseconds(units),
+                _ => p.DateTimeValue?.AddDays(units)
+            }, query, orderby);
+        }
+
+
+        //Updating property values
+        public Task<List<DsObject>> UpdateBoolValueAsync(string propName, bool? value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.BoolValue = value, query, orderby);
+
+        public Task<List<DsObject>> UpdateDateTimeValueAsync(string propName, DateTimeOffset? value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.DateTimeValue = value, query, orderby);
+
+        public Task<List<DsObject>> UpdateDecimalValueAsync(string propName, decimal? value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.DecimalValue = value, query, orderby);
+
+        public Task<List<DsObject>> UpdateDoubleValueAsync(string propName, double? value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.DoubleValue = value, query, orderby);
+
+        public Task<List<DsObject>> UpdateIntValueAsync(string propName, int? value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.IntValue = value, query, orderby);
+
+        public Task<List<DsObject>> UpdateGuidValueAsync(string propName, Guid? value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.GuidValue = value, query, orderby);
+
+        public Task<List<DsObject>> UpdateLongValueAsync(string propName, long? value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.LongValue = value, query, orderby);
+
+        public Task<List<DsObject>> UpdateTextValueAsync(string propName, string value, DsQuery query, DsOrderBy orderby = null) =>
+            ChangeValuesAsync(propName, p => p.TextValue = value, query, orderby);
+
+
+        //Delete, undelete, and purge
+        public Task DeleteAsync(string tableName, DsObject dso) => SetDeletedAsync(tableName, dso, true);
+
+        public Task DeleteAsync(DsObject dso) => DeleteAsync("objects", dso);
+
+        public Task DeleteAsync(string tableName, Guid? objectId) => SetDeletedAsync(tableName, objectId, true);
+
+        public Task DeleteAsync(Guid? objectId) => DeleteAsync("objects", objectId);
+
+        public Task<List<DsObject>> DeleteAsync(DsQuery query) => SetDeletedAsync(query, true);
+
+        public Task UndeleteAsync(string tableName, DsObject dso) => SetDeletedAsync(tableName, dso, false);
+
+        public Task UndeleteAsync(DsObject dso) => UndeleteAsync("objects", dso);
+
+        public Task UndeleteAsync(string tableName, Guid? objectId) => SetDeletedAsync(tableName, objectId, false);
+
+        public Task UndeleteAsync(Guid? objectId) => UndeleteAsync("objects", objectId);
+
+        public Task<List<DsObject>> UndeleteAsync(DsQuery query) => SetDeletedAsync(query, false);
+
+        public async Task PurgeObjectAsync(string tableName, DsObject dso)
+        {
+            using (DataReader dr = new DataReader($"delete from {Table(tableName)} where [object_id] = @id", Settings.SqlConnectionString,
+                new Dictionary<string, object> { ["@id"] = dso.Id }))
+            {
+                await dr.ExecuteAsync();
+                ThrowOnError(dr, nameof(PurgeObjectAsync));
+            }
+            dso.Id = null;
+        }
+
+        public Task PurgeObjectAsync(DsObject dso) => PurgeObjectAsync("objects", dso);
+
+        public async Task PurgeAsync(DsQuery query)
+        {
+            foreach (DsObject dso in await SelectAsync(QueryTable(query), query, null, deleted: null))
+            {
+                await PurgeObjectAsync(QueryTable(query), dso);
+            }
+        }
+
         //OPENJSON WITH fields, one per property kind
         public static string GetCrossApplyWithBoolProp(string propertyName) => GetCrossApplyWithField(propertyName, "bit");
 
@@ -261,6 +366,51 @@ namespace Halide
                 }
                 ThrowOnError(dr, caller);
             }
+            return dsos;
+        }
+
+        /// <summary>
+        /// Changes the named property of every object that matches and stores them, in order.
+        /// </summary>
+        private async Task<List<DsObject>> ChangeValuesAsync(string propName, Action<DsProperty> change, DsQuery query, DsOrderBy orderby)
+        {
+            List<DsObject> dsos = await GetManyAsync(query, orderby);
+            foreach (DsObject dso in dsos)
+            {
+                change(dso[propName]);
+            }
+            await SaveAsync(QueryTable(query), dsos);
+            return dsos;
+        }
+
+        /// <summary>
+        /// The stored object is changed, so an instance that is out of date still counts; the
+        /// instance then gets the flag as stored, and keeps any other change it holds.
+        /// </summary>
+        private async Task SetDeletedAsync(string tableName, DsObject dso, bool deleted)
+        {
+            await SetDeletedAsync(tableName, dso.Id, deleted);
+            dso.IsDeleted = dso.OriginalIsDeleted = deleted;
+        }
+
+        private async Task SetDeletedAsync(string tableName, Guid? objectId, bool deleted)
+        {
+            DsObject dso = await GetSingleByIdAsync(tableName, objectId, true);
+            if (dso != null)
+            {
+                dso.IsDeleted = deleted;
+                await SaveAsync(tableName, dso);
+            }
+        }
+
+        /// <summary>
+        /// Deleting looks among the objects not deleted, undeleting among the deleted ones.
+        /// </summary>
+        private async Task<List<DsObject>> SetDeletedAsync(DsQuery query, bool deleted)
+        {
+            List<DsObject> dsos = await SelectAsync(QueryTable(query), query, null, deleted: !deleted);
+            dsos.ForEach(dso => dso.IsDeleted = deleted);
+            await SaveAsync(QueryTable(query), dsos);
             return dsos;
         }
 
