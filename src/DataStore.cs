@@ -290,6 +290,7 @@ namespace Halide
             }
         }
 
+
         //OPENJSON WITH fields, one per property kind
         public static string GetCrossApplyWithBoolProp(string propertyName) => GetCrossApplyWithField(propertyName, "bit");
 

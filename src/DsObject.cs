@@ -501,7 +501,7 @@ namespace Halide
             // For example, two lineage ids become "id1,id2", which Deserialize splits on commas.
             sb.Append(@"""Lineage"":" + (Lineage != null ? @"""" + string.Join(",",Lineage) + @"""" : "null") + ",");
 
-            sb.Append(@"""ObjectType"":""" + EncodeForJson(ObjectType) + @""",");
+            sb.Append(@"""ObjectType"":" + (ObjectType != null ? @"""" + EncodeForJson(ObjectType) + @"""" : "null") + ",");
             sb.Append(string.Format(@"""CreateDate"":""{0:o}"",", CreateDate));
             sb.Append(string.Format(@"""LastDate"":""{0:o}"",", LastDate));
 

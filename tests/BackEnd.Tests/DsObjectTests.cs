@@ -83,6 +83,10 @@ namespace BackEnd.Tests
             copy.Deserialize(dso.Serialize());
             Assert.True(dso.ObjectsAreEqual(copy));
 
+            DsObject plain = new DsObject(), plainCopy = new DsObject();
+            plainCopy.Deserialize(plain.Serialize());
+            Assert.True(plain.ObjectsAreEqual(plainCopy));
+
             DsObject propertiesOnly = new DsObject();
             propertiesOnly.DeserializeProperties(dso.SerializeProperties());
             Assert.Equal(dso.SerializeProperties(), propertiesOnly.SerializeProperties());

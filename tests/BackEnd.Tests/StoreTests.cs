@@ -101,6 +101,16 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task AFailingQueryReachesTheCallerWithLastError()
+        {
+            DataStore store = TestStore.Create("store_error");
+
+            Exception e = await Assert.ThrowsAsync<Exception>(() => store.GetManyAsync(new DsQuery { Query = "[Age] >" }));
+
+            Assert.StartsWith("Halide.DataStore.GetManyAsync() => ", e.Message);
+        }
+
+        [Fact]
         public async Task CustomTablesKeepTheirOwnObjects()
         {
             DataStore store = new DataStore(new DataStoreSettings
