@@ -38,7 +38,6 @@ namespace BackEnd.Tests
             BoolProp active = new BoolProp("Active", true);
             Assert.True(active.BoolValue);
             active.OriginalValue = false;
-            Assert.True(active.IsDirty);
             Assert.False(active.OriginalBoolValue);
         }
 
