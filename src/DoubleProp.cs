@@ -1,6 +1,7 @@
 namespace Halide
 {
     using System;
+    using System.Globalization;
     using Newtonsoft.Json;
 
     /// <summary>
@@ -43,12 +44,12 @@ namespace Halide
         }
 
         /// <summary>
-        /// Parsed from text, these bounds are slightly inside double's true limits, roughly plus or
-        /// minus 1.7977E+308.
+        /// Parsed from invariant text, these bounds are slightly inside double's true limits, roughly
+        /// plus or minus 1.7977E+308.
         /// </summary>
-        public readonly static double MinValue = Convert.ToDouble("-1.79E+308");
+        public readonly static double MinValue = Convert.ToDouble("-1.79E+308", CultureInfo.InvariantCulture);
 
-        public readonly static double MaxValue = Convert.ToDouble("1.79E+308");
+        public readonly static double MaxValue = Convert.ToDouble("1.79E+308", CultureInfo.InvariantCulture);
 
         /// <summary>
         ///     To get the Double type value.

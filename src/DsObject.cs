@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Halide;
 
 namespace Halide
@@ -212,7 +214,7 @@ namespace Halide
         /// </summary>
         public bool ObjectsAreEqual(DsObject dso2)
         {
-            bool ObjectsAreUnequal = false;
+            bool ObjectsAreUnequal = dso2 == null;
             if (dso2 != null)
             {
                 ObjectsAreUnequal = ObjectsAreUnequal || (Id != dso2.Id);
@@ -254,9 +256,7 @@ namespace Halide
                 {
                     foreach (DsProperty prop in Properties)
                     {
-                        // The string indexer adds a property to dso2 when the name is absent
-                        // there.
-                        DsProperty prop2 = dso2[prop.Name];
+                        DsProperty prop2 = dso2.Property(prop.Name);
                         if (prop2 != null)
                         {
                             ObjectsAreUnequal = ObjectsAreUnequal || (prop.Sort != prop2.Sort);
@@ -464,21 +464,18 @@ namespace Halide
             return result;
         }
         /// <summary>
-        /// Reverses EncodeForJson on text values read by DeserializeProperties.
+        /// Reverses EncodeForJson on text values read by DeserializeProperties, one escape at a
+        /// time from left to right.
         /// </summary>
         private static string DecodeForJson(string jsonValue)
         {
             string result = jsonValue;
             if (Strings.HasValue(jsonValue))
             {
-                result = result
-                    .Replace(@"\\", @"\")
-                    .Replace(@"\b", "\b")
-                    .Replace(@"\r", "\r")
-                    .Replace(@"\n", "\n")
-                    .Replace(@"\f", "\f")
-                    .Replace(@"\t", "\t")
-                    .Replace(@"\""", "\"");
+                result = Regex.Replace(result, @"\\([\\brnft""])", m => m.Groups[1].Value switch
+                {
+                    "b" => "\b", "r" => "\r", "n" => "\n", "f" => "\f", "t" => "\t", _ => m.Groups[1].Value
+                });
             }
             return result;
         }
@@ -510,8 +507,8 @@ namespace Halide
             sb.Append(@"""IsPrivate"":" + (IsPrivate ? "1" : "0") + ",");
             sb.Append(@"""IsReadOnly"":" + (IsReadOnly ? "1" : "0") + ",");
 
-            sb.Append(string.Format(@"""Sort"":{0},", Sort));
-            sb.Append(string.Format(@"""Depth"":{0},", Depth));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"""Sort"":{0},", Sort));
+            sb.Append(string.Format(CultureInfo.InvariantCulture, @"""Depth"":{0},", Depth));
 
             // Properties must be the last key. The parser takes everything after its opening brace
             // as the nested properties text and stops reading.
@@ -558,7 +555,7 @@ namespace Halide
                 }
                 else if (prop.Key == "ObjectType")
                 {
-                    OriginalObjectType = ObjectType = prop.Value;
+                    OriginalObjectType = ObjectType = DecodeForJson(prop.Value);
                 }
                 else if (prop.Key == "CreateDate")
                 {
@@ -627,12 +624,12 @@ namespace Halide
                 }
                 if (prop.IsDecimal)
                 {
-                    // The cast to object gives both branches of the conditional one type.
-                    sb.Append(prop.DecimalValue.HasValue ? (object)prop.DecimalValue.Value : "null");
+                    // Written in the invariant culture, so the decimal point is always a dot.
+                    sb.Append(prop.DecimalValue.HasValue ? prop.DecimalValue.Value.ToString(CultureInfo.InvariantCulture) : "null");
                 }
                 if (prop.IsDouble)
                 {
-                    sb.Append(prop.DoubleValue.HasValue ? (object)prop.DoubleValue.Value : "null");
+                    sb.Append(prop.DoubleValue.HasValue ? prop.DoubleValue.Value.ToString(CultureInfo.InvariantCulture) : "null");
                 }
                 if (prop.IsGuid)
                 {
@@ -642,17 +639,22 @@ namespace Halide
                 }
                 if (prop.IsInt)
                 {
-                    sb.Append(prop.IntValue.HasValue ? (object)prop.IntValue.Value : "null");
+                    sb.Append(prop.IntValue.HasValue ? prop.IntValue.Value.ToString(CultureInfo.InvariantCulture) : "null");
                 }
                 if (prop.IsLong)
                 {
-                    sb.Append(prop.LongValue.HasValue ? (object)prop.LongValue.Value : "null");
+                    sb.Append(prop.LongValue.HasValue ? prop.LongValue.Value.ToString(CultureInfo.InvariantCulture) : "null");
                 }
                 if (prop.IsText)
                 {
                     sb.Append(
                         prop.TextValue == null ? "null" :
                             @"""" + EncodeForJson(prop.TextValue) + @"""");
+                }
+                if (!prop.IsBool && !prop.IsDateTime && !prop.IsDecimal && !prop.IsDouble && !prop.IsGuid && !prop.IsInt && !prop.IsLong && !prop.IsText)
+                {
+                    // A property with no type set holds no value.
+                    sb.Append("null");
                 }
 
                 // The type flags are always written, even when false, because the reader looks
@@ -666,7 +668,7 @@ namespace Halide
                 sb.Append(@",""" + prop.Name + @"_IsLong"":" + (prop.IsLong ? "1" : "0"));
                 sb.Append(@",""" + prop.Name + @"_IsText"":" + (prop.IsText ? "1" : "0"));
 
-                sb.Append(string.Format(@",""{0}_Sort"":{1}", prop.Name, prop.Sort));
+                sb.Append(string.Format(CultureInfo.InvariantCulture, @",""{0}_Sort"":{1}", prop.Name, prop.Sort));
                 sb.Append(@",""" + prop.Name + @"_IsPrivate"":" + (prop.IsPrivate ? "1" : "0"));
                 sb.Append(@",""" + prop.Name + @"_IsReadOnly"":" + (prop.IsReadOnly ? "1" : "0"));
 
@@ -778,9 +780,13 @@ namespace Halide
                                 //Look for closing quote
                                 for (int i2 = i + 1; i2 < json.Length; i2++)
                                 {
-                                    // A quote preceded by a backslash is treated as escaped and
-                                    // does not end the string.
-                                    if (json[i2] == '"' && json[i2 - 1] != '\\')
+                                    // A backslash escapes the character after it, so an escaped
+                                    // quote does not end the string.
+                                    if (json[i2] == '\\')
+                                    {
+                                        i2++;
+                                    }
+                                    else if (json[i2] == '"')
                                     {
                                         //Found closing quote
                                         string stringvalue = json.Substring(i + 1, i2 - i - 1);
@@ -804,10 +810,10 @@ namespace Halide
             Dictionary<string, string> fieldsAndValues = _DeserializeProperties(json, usingCompleteObject);
             List<string> propNames = new List<string>();
 
-            // The base name is the key up to its last underscore. For example, "Price_IsBool" and
-            // "Price_Sort" both give "Price", and "Price" itself has no underscore and stays
-            // "Price". Duplicate base names are kept once.
-            foreach (var prop in fieldsAndValues.Select(prop => prop.Key.Substring(0, prop.Key.LastIndexOf('_') > -1 ? prop.Key.LastIndexOf('_') : prop.Key.Length)).Where(propName => !propNames.Contains(propName)))
+            // The base name is the key up to its last underscore, where that gives a name with its
+            // own _Sort key. For example, "Price_IsBool" and "Price_Sort" both give "Price", and
+            // "first_name" stays "first_name". Duplicate base names are kept once.
+            foreach (var prop in fieldsAndValues.Select(prop => prop.Key.LastIndexOf('_') > -1 && fieldsAndValues.ContainsKey(prop.Key.Substring(0, prop.Key.LastIndexOf('_')) + "_Sort") ? prop.Key.Substring(0, prop.Key.LastIndexOf('_')) : prop.Key).Where(propName => !propNames.Contains(propName)))
             {
                 propNames.Add(prop);
             }
@@ -842,32 +848,32 @@ namespace Halide
                 //DateTime
                 if (fieldsAndValues[prop + "_IsDateTime"] == "1")
                 {
-                    dsp.DateTimeValue = dsp.OriginalDateTimeValue = DateTimeOffset.Parse(fieldsAndValues[prop]);
+                    dsp.DateTimeValue = dsp.OriginalDateTimeValue = fieldsAndValues[prop] != null ? DateTimeOffset.Parse(fieldsAndValues[prop]) : (DateTimeOffset?)null;
                 }
                 //Decimal
                 if (fieldsAndValues[prop + "_IsDecimal"] == "1")
                 {
-                    dsp.DecimalValue = dsp.OriginalDecimalValue = decimal.Parse(fieldsAndValues[prop]);
+                    dsp.DecimalValue = dsp.OriginalDecimalValue = fieldsAndValues[prop] != null ? decimal.Parse(fieldsAndValues[prop], CultureInfo.InvariantCulture) : (decimal?)null;
                 }
                 //Double
                 if (fieldsAndValues[prop + "_IsDouble"] == "1")
                 {
-                    dsp.DoubleValue = dsp.OriginalDoubleValue = double.Parse(fieldsAndValues[prop]);
+                    dsp.DoubleValue = dsp.OriginalDoubleValue = fieldsAndValues[prop] != null ? double.Parse(fieldsAndValues[prop], CultureInfo.InvariantCulture) : (double?)null;
                 }
                 //Guid
                 if (fieldsAndValues[prop + "_IsGuid"] == "1")
                 {
-                    dsp.GuidValue = dsp.OriginalGuidValue = Guid.Parse(fieldsAndValues[prop]);
+                    dsp.GuidValue = dsp.OriginalGuidValue = fieldsAndValues[prop] != null ? Guid.Parse(fieldsAndValues[prop]) : (Guid?)null;
                 }
                 //Int
                 if (fieldsAndValues[prop + "_IsInt"] == "1")
                 {
-                    dsp.IntValue = dsp.OriginalIntValue = int.Parse(fieldsAndValues[prop]);
+                    dsp.IntValue = dsp.OriginalIntValue = fieldsAndValues[prop] != null ? int.Parse(fieldsAndValues[prop]) : (int?)null;
                 }
                 //Long
                 if (fieldsAndValues[prop + "_IsLong"] == "1")
                 {
-                    dsp.LongValue = dsp.OriginalLongValue = long.Parse(fieldsAndValues[prop]);
+                    dsp.LongValue = dsp.OriginalLongValue = fieldsAndValues[prop] != null ? long.Parse(fieldsAndValues[prop]) : (long?)null;
                 }
                 //String
                 if (fieldsAndValues[prop + "_IsText"] == "1")

@@ -59,9 +59,7 @@ namespace Halide
             {
                 ClearTypeBooleans();
                 IsInt = true;
-                // Convert.ToInt32 turns null into 0, so assigning null stores 0 rather than
-                // clearing the value.
-                Data  = Convert.ToInt32(value);
+                Data  = value;
             }
         }
 
@@ -80,8 +78,7 @@ namespace Halide
 
                 return (int?) OriginalData;
             }
-            // Null becomes 0 here too, so a cleared original reads back as 0.
-            set => OriginalData = Convert.ToInt32(value);
+            set => OriginalData = value;
         }
     }
 }

@@ -67,8 +67,7 @@ namespace Halide
             {
                 ClearTypeBooleans();
                 IsLong = true;
-                // Convert.ToInt64 turns null into 0, so assigning null stores 0, not null.
-                Data   = Convert.ToInt64(value);
+                Data   = value;
             }
         }
 
@@ -88,8 +87,7 @@ namespace Halide
 
                 return (long?) OriginalData;
             }
-            // A null original is stored as 0, which makes it match a real zero in audits.
-            set => OriginalData = Convert.ToInt64(value);
+            set => OriginalData = value;
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Runtime.Loader;
 using Halide;
 
 namespace BackEnd.Tests
@@ -17,6 +19,9 @@ namespace BackEnd.Tests
             dso.Properties.Add(new DoubleProp("Ratio", 0.25));
             dso.Properties.Add(new GuidProp("Key", Guid.NewGuid()));
             dso.Properties.Add(new LongProp("Big", 9000000000L));
+            dso.Properties.Add(new TextProp("file_path", @"C:\new\"));
+            dso.Properties.Add(new DsProperty("Due") { DateTimeValue = null });
+            dso.Properties.Add(new IntProp("Score", (int?)null));
             return dso;
         }
 
@@ -39,6 +44,13 @@ namespace BackEnd.Tests
             Assert.True(active.BoolValue);
             active.OriginalValue = false;
             Assert.False(active.OriginalBoolValue);
+
+            IntProp age = new IntProp("Age", 30) { Value = null, OriginalValue = null };
+            Assert.Null(age.Value);
+            Assert.Null(age.OriginalValue);
+            LongProp big = new LongProp("Big", 9L) { Value = null, OriginalValue = null };
+            Assert.Null(big.Value);
+            Assert.Null(big.OriginalValue);
         }
 
         [Fact]
@@ -71,12 +83,19 @@ namespace BackEnd.Tests
             clone["Age"].IntValue = 30;
             clone.Lineage.Add(Guid.NewGuid());
             Assert.False(dso.ObjectsAreEqual(clone));
+
+            dso.CloneDsObjectTo(clone);
+            clone.RemoveProperty("Age");
+            clone["Years"].IntValue = 30;
+            Assert.False(dso.ObjectsAreEqual(clone));
+            Assert.False(clone.HasProperty("Age"));
         }
 
         [Fact]
         public void SerializeThenDeserializeGivesBackTheSameObject()
         {
             DsObject dso = Sample();
+            dso.ObjectType = "say \"hi\"";
 
             DsObject copy = new DsObject();
             copy.Deserialize(dso.Serialize());
@@ -91,6 +110,31 @@ namespace BackEnd.Tests
             Assert.Equal(dso.SerializeProperties(), propertiesOnly.SerializeProperties());
             Assert.Equal("Ann \"A\"\n", propertiesOnly["Name"].TextValue);
             Assert.Equal(dso["Born"].DateTimeValue, propertiesOnly["Born"].DateTimeValue);
+            Assert.Equal(@"C:\new\", propertiesOnly["file_path"].TextValue);
+        }
+
+        [Fact]
+        public void NumbersDoNotDependOnTheCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+            try
+            {
+                DsObject dso = Sample(), copy = new DsObject();
+                dso["Age"].IntValue = -30;
+                copy.DeserializeProperties(dso.SerializeProperties());
+                Assert.Equal(-30, copy["Age"].IntValue);
+                Assert.Equal(12.50M, copy["Price"].DecimalValue);
+                Assert.Equal(0.25, copy["Ratio"].DoubleValue);
+
+                // A fresh copy of the library, so that DoubleProp's bounds are read under this culture.
+                Type doubleProp = new AssemblyLoadContext(null, true).LoadFromAssemblyPath(typeof(DoubleProp).Assembly.Location).GetType("Halide.DoubleProp");
+                Assert.Equal(1.79E+308, doubleProp.GetField("MaxValue").GetValue(null));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
