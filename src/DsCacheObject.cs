@@ -21,7 +21,7 @@ namespace Halide
         public List<DsCacheObject> DsObjectCache { get; set; }
 
         /// <summary>
-        /// 返回所有的子节点
+        /// Returns all child nodes.
         /// </summary>
         public IEnumerable<DsCacheObject> Children()
         {
@@ -34,7 +34,7 @@ namespace Halide
             throw new Exception("Halide.DataStore() => DsCacheObject is null");
         }
         /// <summary>
-        /// 返回所有的后代节点
+        /// Returns all descendant nodes.
         /// </summary>
         public IEnumerable<DsCacheObject> Descendants()
         {
@@ -59,7 +59,7 @@ namespace Halide
             throw new Exception("Halide.DataStore() => DsCacheObject is null");
         }
         /// <summary>
-        /// 返回所有的祖先节点
+        /// Returns all ancestor nodes.
         /// </summary>
         public IEnumerable<DsCacheObject> Ancestors()
         {
