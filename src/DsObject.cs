@@ -54,7 +54,7 @@ namespace Halide
         public List<DsProperty> Properties { get; }
         public List<DsProperty> OriginalProperties { get; }
 
-        public bool HasId { get { return Id != null ? true : false; } }
+        public bool HasId { get { return Id != null; } }
 
 
         //Original Object Properties
@@ -535,15 +535,15 @@ namespace Halide
             {
                 if (prop.Key == "Id")
                 {
-                    OriginalId = Id = (Guid?)(prop.Value != null ? new Guid?(Guid.Parse(prop.Value)) : (Guid?)null);
+                    OriginalId = Id = prop.Value != null ? Guid.Parse(prop.Value) : (Guid?)null;
                 }
                 else if (prop.Key == "ParentId")
                 {
-                    OriginalParentId = ParentId = (Guid?)(prop.Value != null ? new Guid?(Guid.Parse(prop.Value)) : (Guid?)null);
+                    OriginalParentId = ParentId = prop.Value != null ? Guid.Parse(prop.Value) : (Guid?)null;
                 }
                 else if (prop.Key == "OwnerId")
                 {
-                    OriginalOwnerId = OwnerId = (Guid?)(prop.Value != null ? new Guid?(Guid.Parse(prop.Value)) : (Guid?)null);
+                    OriginalOwnerId = OwnerId = prop.Value != null ? Guid.Parse(prop.Value) : (Guid?)null;
                 }
                 else if (prop.Key == "Lineage" && Strings.HasValue(prop.Value))
                 {
