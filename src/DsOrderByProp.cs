@@ -1,4 +1,3 @@
-using Halide;
 using System;
 
 namespace Halide {
